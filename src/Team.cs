@@ -105,27 +105,27 @@ namespace TeamMSN.v3.Standand
         }
 
         /** 从特定数据库中得到数据集 */
-        public OleDbDataReader Query(String SQL)
+        public OleDbDataReader Query(String SQL, params object[] values)
         {
-            return Utils.Query(SQL, this.DB);
+            return Utils.Query(SQL, this.DB, values);
         }
 
         /** 从特定数据库中进行操作 */
-        public void Excute(String SQL)
+        public void Excute(String SQL, params object[] values)
         {
-            Utils.Excute(SQL, this.DB);
+            Utils.Excute(SQL, this.DB, values);
         }
 
         /** 从特定数据库结果集中获取查询结果 */
-        public String getQueryStr(String SQL)
+        public String getQueryStr(String SQL, params object[] values)
         {
-            return Utils.getQueryStr(SQL,this.DB);
+            return Utils.getQueryStr(SQL,this.DB, values);
         }
 
         /** 判断查询结果是否存在 */
-        public bool isExist(String SQL)
+        public bool isExist(String SQL, params object[] values)
         {
-            return Utils.isExist(SQL, this.DB);
+            return Utils.isExist(SQL, this.DB, values);
         }
 
         /** 设置是否自动登陆 */
@@ -223,6 +223,8 @@ namespace TeamMSN.v3.Standand
                 {
                     this.isAutoSignIn = false;
                 }
+
+                this.adminAccount = rk.GetValue("AdminAccount", "").ToString();
 
                 // Unlike the other two flags, remembering the password defaults to off when no
                 // value is stored.

@@ -97,7 +97,7 @@ namespace TeamMSN.v3.Standand {
 
             // BaseDir is the folder that holds the executable, with no trailing separator.
             BaseDir = Assembly.GetExecutingAssembly().Location;
-            BaseDir = BaseDir.Substring(0, (BaseDir.LastIndexOf(PathSeperator)));
+            BaseDir = Path.GetDirectoryName(BaseDir);
             // ConfigRegDir and Templet are turned into full paths here, once. init and every later
             // settings call depend on the combined values.
             ConfigRegDir = BaseRegDir + PathSeperator + ConfigRegDir;
@@ -392,8 +392,14 @@ namespace TeamMSN.v3.Standand {
             // The hash is MD5 with PKCS#1 v1.5 padding, checked over the ASCII bytes of the padded
             // ID. Codes must be signed the same way, or no code will ever verify.
             RSADeformatter.SetHashAlgorithm("MD5");
+            // An empty or malformed code throws inside the check; it counts as not verified.
+            bool isVerified = false;
+            try {
+                isVerified = RSADeformatter.VerifySignature(ByteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode));
+            } catch (Exception) {
+            }
             if(RegisterId != null && RegisterId.Length == 16
-                                   && RSADeformatter.VerifySignature(ByteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode))) {
+                                   && isVerified) {
                 RegistryKey rk = Utils.getConfigValues(ConfigRegDir);
                 try {
                     rk.SetValue("RegisterId", RegisterId);

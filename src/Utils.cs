@@ -74,7 +74,8 @@ namespace TeamMSN.v3.Standand
             DOC_VIEW_INPUTE,
             DOC_DEL_NOT_EXIST_RE_INPUT,
             DOC_VIEW_NOT_EXIST_RE_INPUT,
-            CHAT_NO_OTHER_ONLINE
+            CHAT_NO_OTHER_ONLINE,
+            MSG_SEARCH_INPUT_INFO
         }
 
         private const string CRYPT_KEY = "CHANGEME";
@@ -113,11 +114,11 @@ namespace TeamMSN.v3.Standand
             }
         }
 
-        public static System.Data.OleDb.OleDbDataReader Query(String SQL, System.Data.OleDb.OleDbConnection theCon)
+        public static System.Data.OleDb.OleDbDataReader Query(String SQL, System.Data.OleDb.OleDbConnection theCon, params object[] values)
         {
             try
             {
-                OleDbCommand cmd = new OleDbCommand(SQL, theCon);
+                OleDbCommand cmd = newCommand(SQL, theCon, values);
                 return cmd.ExecuteReader();
 
             }
@@ -127,16 +128,29 @@ namespace TeamMSN.v3.Standand
             return null;
         }
 
-        public static void Excute(String SQL, System.Data.OleDb.OleDbConnection theCon)
+        public static void Excute(String SQL, System.Data.OleDb.OleDbConnection theCon, params object[] values)
         {
-            OleDbCommand cmd = new OleDbCommand(SQL, theCon);
+            OleDbCommand cmd = newCommand(SQL, theCon, values);
             cmd.ExecuteNonQuery();
         }
 
-        public static String getQueryStr(String SQL, System.Data.OleDb.OleDbConnection theCon)
+        /// <summary>
+        /// A command whose ? placeholders take the values in order.
+        /// </summary>
+        private static OleDbCommand newCommand(String SQL, System.Data.OleDb.OleDbConnection theCon, object[] values)
+        {
+            OleDbCommand cmd = new OleDbCommand(SQL, theCon);
+            foreach (object value in values)
+            {
+                cmd.Parameters.AddWithValue("?", value);
+            }
+            return cmd;
+        }
+
+        public static String getQueryStr(String SQL, System.Data.OleDb.OleDbConnection theCon, params object[] values)
         {
             String strReturn = "";
-            OleDbDataReader dataReader = Query(SQL, theCon);
+            OleDbDataReader dataReader = Query(SQL, theCon, values);
 
             if (dataReader != null)
             {
@@ -150,9 +164,9 @@ namespace TeamMSN.v3.Standand
             return strReturn;
         }
 
-        public static bool isExist(String SQL, System.Data.OleDb.OleDbConnection theCon)
+        public static bool isExist(String SQL, System.Data.OleDb.OleDbConnection theCon, params object[] values)
         {
-            OleDbDataReader dataReader = Query(SQL, theCon);
+            OleDbDataReader dataReader = Query(SQL, theCon, values);
 
             if (dataReader != null)
             {
@@ -430,6 +444,9 @@ namespace TeamMSN.v3.Standand
                     break;
                 case ConstStringType.DOC_ADD_SUCCESS:
                     str += "The file has been uploaded successfully. Please go on with the next step.";
+                    break;
+                case ConstStringType.MSG_SEARCH_INPUT_INFO:
+                    str += "Please key in the word to search the messages for:";
                     break;
             }
 

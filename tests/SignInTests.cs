@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using TeamMSN.v3.Standand;
+using Xunit;
+
+namespace TeamMSN.Tests
+{
+    public class SignInTests
+    {
+        [Fact]
+        public void SignInBringsMembersOnlineAndSignOutTakesThemOff()
+        {
+            Team team = TestEnv.Team;
+            Assert.Equal(TeamMSNApp.StateType.STATE_ONLINE, TeamMSNApp.state);
+            Assert.True(File.Exists(Path.Combine(TeamMSNApp.BaseDir, team.Name, TeamMSNApp.DBName)));
+            Assert.True(Directory.Exists(team.FileStoreDir));
+
+            Member alice = new Member("alice");
+            Assert.True(TestEnv.Contact(alice.Mail).Online);
+            alice.Dispose();
+            Assert.False(TestEnv.Contact(alice.Mail).Online);
+
+            Member bob = new Member("bob");
+            team.Offline();
+            Assert.Equal(TeamMSNApp.StateType.STATE_OFFLINE, TeamMSNApp.state);
+            Assert.True(TestEnv.Wait(() => !TestEnv.Contact(bob.Mail).Online));
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", TestEnv.Port));
+        }
+
+        [Fact]
+        public void SignInFailsOfflineWhenThePortIsTaken()
+        {
+            Team team = TestEnv.Team;
+            team.Offline();
+            TcpListener taken = new TcpListener(IPAddress.Loopback, TestEnv.Port);
+            taken.Start();
+            try
+            {
+                team.Online();
+                Assert.Equal(TeamMSNApp.StateType.STATE_OFFLINE, TeamMSNApp.state);
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnEndedTrialKeepsTheTeamOffline()
+        {
+            Team team = TestEnv.Team;
+            team.Offline();
+            int days = TeamMSNApp.availableDay;
+            TeamMSNApp.availableDay = 0;
+            try
+            {
+                Assert.True(TeamMSNApp.isShowRegisterForm);
+                team.Online();
+                Assert.Equal(TeamMSNApp.StateType.STATE_OFFLINE, TeamMSNApp.state);
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", TestEnv.Port));
+            }
+            finally
+            {
+                TeamMSNApp.availableDay = days;
+            }
+        }
+
+        [Fact]
+        public void EmptyAndMadeUpRegisterCodesAreRefused()
+        {
+            Team team = TestEnv.Team;
+            Assert.False(TeamMSNApp.checkRegCode("someone", ""));
+            Assert.False(TeamMSNApp.checkRegCode("someone", "not base64!"));
+            Assert.False(TeamMSNApp.checkRegCode("someone", Convert.ToBase64String(new byte[64])));
+            Assert.True(TeamMSNApp.isShowRegisterForm);
+            Assert.True(TeamMSNApp.availableDay > 0);
+        }
+    }
+}
