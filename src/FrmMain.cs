@@ -55,6 +55,9 @@ namespace TeamMSN.v3.Standand
 
 		public FrmMain() {
 			InitializeComponent();
+			// The handle is made now, on the main thread, so calls from other threads reach the
+			// controls through Invoke even while the window has never been shown.
+			IntPtr handle = this.Handle;
 			txtMSNId.Text = TeamMSNApp.RemeberMSNId;
 			txtPassword.Text = TeamMSNApp.RemeberMSNPassword;
 			chkRemeberAccount.Checked = TeamMSNApp.isRemeberAccount;

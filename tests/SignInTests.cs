@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using TeamMSN.v3.Standand;
 using Xunit;
 
@@ -27,6 +29,27 @@ namespace TeamMSN.Tests
             Assert.Equal(TeamMSNApp.StateType.STATE_OFFLINE, TeamMSNApp.state);
             Assert.True(TestEnv.Wait(() => !TestEnv.Contact(bob.Mail).Online));
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", TestEnv.Port));
+        }
+
+        [Fact]
+        public void TheWindowSignsInRemembersTheAccountAndSignsOut()
+        {
+            TestEnv.Team.Offline();
+            FrmMain frm = TeamMSNApp.frmMain;
+            TestEnv.Field<TextBox>(frm, "txtMSNId").Text = "robot@example.com";
+            TestEnv.Field<TextBox>(frm, "txtPassword").Text = "secret";
+            TestEnv.Field<CheckBox>(frm, "chkRemeberAccount").Checked = true;
+            TestEnv.Call(frm, "btSignIn_Click");
+            Assert.Equal(TeamMSNApp.StateType.STATE_ONLINE, TeamMSNApp.state);
+            Assert.Equal("robot@example.com", TeamMSNApp.CurrentTeam.MSNId);
+            RegistryKey rk = Utils.getConfigValues(TeamMSNApp.ConfigRegDir);
+            Assert.Equal("robot@example.com", rk.GetValue("MSNId"));
+            Assert.Equal("secret", Utils.Decrypt(rk.GetValue("MSNPassword").ToString()));
+            Assert.Equal("true", rk.GetValue("IsRemeberAccount"));
+            rk.Close();
+
+            TestEnv.Call(frm, "btSignIn_Click");
+            Assert.Equal(TeamMSNApp.StateType.STATE_OFFLINE, TeamMSNApp.state);
         }
 
         [Fact]

@@ -34,10 +34,10 @@ namespace TeamMSN.Tests
                     TeamMSNApp.ConfigRegDir = TeamMSNApp.BaseRegDir + TeamMSNApp.PathSeperator + "Setting";
                     Utils.createSubReg(TeamMSNApp.ConfigRegDir);
                     TeamMSNApp.Server = GroupServer.getInstance();
-                    TeamMSNApp.frmMain = new FrmMain();
-                    TeamMSNApp.checkRegCode(TeamMSNApp.RegisterId, TeamMSNApp.RegisterCode);
                     TeamMSNApp.CurrentTeam = new Team("robot@example.com", "secret");
                     TeamMSNApp.CurrentTeam.Setup();
+                    TeamMSNApp.frmMain = new FrmMain();
+                    TeamMSNApp.checkRegCode(TeamMSNApp.RegisterId, TeamMSNApp.RegisterCode);
                 }
                 if (TeamMSNApp.state != TeamMSNApp.StateType.STATE_ONLINE)
                 {
@@ -76,6 +76,7 @@ namespace TeamMSN.Tests
         {
             for (int i = 0; i < 100 && !condition(); i++)
             {
+                System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
             return condition();
