@@ -356,7 +356,7 @@ namespace TeamMSN.v3.Standand
 				groupId = Utils.toInt(TeamMSNApp.CurrentTeam.getQueryStr("select id from groups where groupname='" + Utils.EncodeSQL(txtGroupName.Text.Trim()) + "'"), -1);
 			}
 			if (groupId > -1) {
-				if (txtGroupId.Text.Trim().Length > 0 && TeamMSNApp.CurrentTeam.isExist("select id from quickid where idemail='" +groupId+"'")) {
+				if (TeamMSNApp.CurrentTeam.isExist("select id from quickid where idemail='" +groupId+"'")) {
 					TeamMSNApp.CurrentTeam.Excute("update quickid set quickid='" + Utils.EncodeSQL(txtGroupId.Text.Trim()) +"' where type=1 and idemail='" + groupId + "'");
 				} else {
 					TeamMSNApp.CurrentTeam.Excute("insert into quickid (idemail,quickid,type) values('" +groupId+"', '"+Utils.EncodeSQL(txtGroupId.Text.Trim())+"',1)");

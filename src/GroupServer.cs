@@ -364,6 +364,7 @@ namespace TeamMSN.v3.Standand
                     return false;
                 }
                 send(team, cmd.Sender, "You can leave the chat only when " + chat.Opener.Name + " closes it.");
+                Utils.Log(cmd.Sender.Name + " may not leave the chat.");
                 return true;
             }
             foreach (Contact member in chat.Members)
@@ -373,6 +374,7 @@ namespace TeamMSN.v3.Standand
                     send(team, member, cmd.Sender.Name + ": " + cmd.Parameter1);
                 }
             }
+            Utils.Log(cmd.Sender.Name + " said in the chat: " + cmd.Parameter1);
             return true;
         }
 

@@ -56,6 +56,14 @@ namespace TeamMSN.Tests
                 Assert.Equal("devs", groups.Items[0].Text);
                 Assert.Equal("grp", groups.Items[0].SubItems[1].Text);
                 Assert.Equal("2", team.getQueryStr("select count(*) from groupmember where groupid=?", int.Parse(groups.Items[0].Tag.ToString())));
+                // Editing the group with no quick ID clears the one it had.
+                frmGroup = new FrmGroupDetail();
+                frmGroup.doEditGroup(int.Parse(groups.Items[0].Tag.ToString()));
+                Assert.Equal("grp", TestEnv.Field<TextBox>(frmGroup, "txtGroupId").Text);
+                TestEnv.Field<TextBox>(frmGroup, "txtGroupId").Text = "";
+                TestEnv.Call(frmGroup, "btSave_Click");
+                TeamMSNApp.frmMain.reloadGroups();
+                Assert.Equal("", groups.Items[0].SubItems[1].Text);
 
                 dev2.Dispose();
                 Assert.True(TestEnv.Wait(() => Shows(contacts, dev2.Mail, "Offline")));

@@ -6,13 +6,8 @@ namespace TeamMSN.Tests
 {
     public class MessageBoardTests
     {
-        private static string Str(Utils.ConstStringType type)
-        {
-            return Utils.getConstStr(type).Split('\r')[0];
-        }
-
-        private static readonly string Tip = Str(Utils.ConstStringType.MSG_ROOT_TIP);
-        private static readonly string AdminTip = Str(Utils.ConstStringType.MSG_ROOT_TIP_ADMIN);
+        private static readonly string Tip = TestEnv.Str(Utils.ConstStringType.MSG_ROOT_TIP);
+        private static readonly string AdminTip = TestEnv.Str(Utils.ConstStringType.MSG_ROOT_TIP_ADMIN);
 
         private static Team EmptyBoard()
         {
@@ -30,18 +25,18 @@ namespace TeamMSN.Tests
             using (Member b = new Member("boardb"))
             {
                 Assert.Contains("There is no message.", b.Say("message", Tip));
-                b.Say("a", Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
+                b.Say("a", TestEnv.Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
                 Assert.Contains("1/1  boardb@example.com", b.Say("first from b", Tip));
-                b.Say("a", Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
-                Assert.Contains(Str(Utils.ConstStringType.MSG_ADD_FAILED_INFO), b.Say("  ", Tip));
+                b.Say("a", TestEnv.Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
+                Assert.Contains(TestEnv.Str(Utils.ConstStringType.MSG_ADD_FAILED_INFO), b.Say("  ", Tip));
 
                 a.Say("msg", AdminTip);
-                a.Say("a", Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
+                a.Say("a", TestEnv.Str(Utils.ConstStringType.MSG_ADD_INPUT_INFO));
                 Assert.Contains("1/2  boarda@example.com", a.Say("second from a", AdminTip));
                 Assert.Contains("first from b", a.Say("n", AdminTip));
                 Assert.Contains("2/2", a.Say("n", AdminTip));
                 Assert.Contains("second from a", a.Say("p", AdminTip));
-                a.Say("b", Str(Utils.ConstStringType.ROOT_TIP));
+                a.Say("b", TestEnv.Str(Utils.ConstStringType.ROOT_TIP));
 
                 ListView messages = TestEnv.Field<ListView>(TeamMSNApp.frmMain, "lsvMessages");
                 Assert.True(TestEnv.Wait(() => messages.Items.Count == 2 && messages.Items[0].SubItems[2].Text == "second from a"));
@@ -59,10 +54,10 @@ namespace TeamMSN.Tests
             using (Member b = new Member("boardb"))
             {
                 b.Say("msg", Tip);
-                b.Say("s", Str(Utils.ConstStringType.MSG_SEARCH_INPUT_INFO));
+                b.Say("s", TestEnv.Str(Utils.ConstStringType.MSG_SEARCH_INPUT_INFO));
                 Assert.Contains("apple tart", b.Say("apple", Tip));
                 Assert.Contains("2/2", b.Say("n", Tip));
-                Assert.Contains("No message holds", b.Say("s", Str(Utils.ConstStringType.MSG_SEARCH_INPUT_INFO)) + b.Say("cherry", Tip));
+                Assert.Contains("No message holds", b.Say("s", TestEnv.Str(Utils.ConstStringType.MSG_SEARCH_INPUT_INFO)) + b.Say("cherry", Tip));
                 Assert.Contains("1/3", b.Say("b", Tip));
             }
         }
@@ -77,13 +72,13 @@ namespace TeamMSN.Tests
             using (Member b = new Member("boardb"))
             {
                 b.Say("msg", Tip);
-                Assert.DoesNotContain(Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO), b.Say("d", Tip));
+                Assert.DoesNotContain(TestEnv.Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO), b.Say("d", Tip));
 
                 a.Say("msg", AdminTip);
-                a.Say("d", Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO));
-                a.Say("n", Str(Utils.ConstStringType.MSG_DEL_FAILED_INFO));
-                a.Say("d", Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO));
-                a.Say("y", Str(Utils.ConstStringType.MSG_DEL_SUCEED_INFO));
+                a.Say("d", TestEnv.Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO));
+                a.Say("n", TestEnv.Str(Utils.ConstStringType.MSG_DEL_FAILED_INFO));
+                a.Say("d", TestEnv.Str(Utils.ConstStringType.MSG_DEL_INPUT_INFO));
+                a.Say("y", TestEnv.Str(Utils.ConstStringType.MSG_DEL_SUCEED_INFO));
                 Assert.Contains("1/1  x@example.com", a.Expect(AdminTip));
                 Assert.Equal("old", team.getQueryStr("select content from message"));
             }

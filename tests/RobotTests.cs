@@ -9,21 +9,16 @@ namespace TeamMSN.Tests
 {
     public class RobotTests
     {
-        private static string Str(Utils.ConstStringType type)
-        {
-            return Utils.getConstStr(type).Split('\r')[0];
-        }
-
         [Fact]
         public void HelpAnswersAnItemByNumberAndLeavesWithB()
         {
             TestEnv.Team.ToString();
             using (Member a = new Member("helpa"))
             {
-                Assert.Contains(Str(Utils.ConstStringType.HELP_MENU), a.Say("help", Str(Utils.ConstStringType.HELP_ROOT_TIP)));
-                Assert.Contains(Str(Utils.ConstStringType.HELP_NOFITY), a.Say("3", Str(Utils.ConstStringType.HELP_ITEM_TIP)));
-                a.Say("what", Str(Utils.ConstStringType.HELP_ROOT_TIP));
-                a.Say("B", Str(Utils.ConstStringType.ROOT_TIP));
+                Assert.Contains(TestEnv.Str(Utils.ConstStringType.HELP_MENU), a.Say("help", TestEnv.Str(Utils.ConstStringType.HELP_ROOT_TIP)));
+                Assert.Contains(TestEnv.Str(Utils.ConstStringType.HELP_NOFITY), a.Say("3", TestEnv.Str(Utils.ConstStringType.HELP_ITEM_TIP)));
+                a.Say("what", TestEnv.Str(Utils.ConstStringType.HELP_ROOT_TIP));
+                a.Say("B", TestEnv.Str(Utils.ConstStringType.ROOT_TIP));
                 // Out of help, list is a command again.
                 a.Say("list", "helpa <");
             }
@@ -48,8 +43,8 @@ namespace TeamMSN.Tests
             using (Member b = new Member("notb"))
             using (Member c = new Member("notc"))
             {
-                a.Say("notify", Str(Utils.ConstStringType.NOTIFY_INPUT_INFO));
-                a.Say("notify the build is green", Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
+                a.Say("notify", TestEnv.Str(Utils.ConstStringType.NOTIFY_INPUT_INFO));
+                a.Say("notify the build is green", TestEnv.Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
                 Assert.Contains("nota notify in the Bulletin Board", b.Expect("the build is green"));
                 c.Expect("the build is green");
                 ListView notifies = TestEnv.Field<ListView>(TeamMSNApp.frmMain, "lsvNotifies");
@@ -72,9 +67,9 @@ namespace TeamMSN.Tests
                 team.Excute("insert into quickid(idemail,quickid,type) values(?,'qgrp',1)", id);
                 team.Excute("insert into quickid(idemail,quickid,type) values(?,'qc',0)", c.Mail);
 
-                a.Say("notify -qgrp for the group", Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
+                a.Say("notify -qgrp for the group", TestEnv.Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
                 b.Expect("for the group");
-                a.Say("notify -qc for c", Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
+                a.Say("notify -qc for c", TestEnv.Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
                 Assert.DoesNotContain("for c", b.Say("list", "qidb <"));
                 Assert.DoesNotContain("for the group", c.Expect("for c"));
             }
@@ -86,12 +81,12 @@ namespace TeamMSN.Tests
             Team team = TestEnv.Team;
             using (Member a = new Member("chata"))
             {
-                a.Say("chat", Str(Utils.ConstStringType.CHAT_NO_OTHER_ONLINE));
+                a.Say("chat", TestEnv.Str(Utils.ConstStringType.CHAT_NO_OTHER_ONLINE));
                 using (Member b = new Member("chatb"))
                 using (Member c = new Member("chatc"))
                 {
-                    a.Say("chat", Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
-                    a.Say("3", Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
+                    a.Say("chat", TestEnv.Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
+                    a.Say("3", TestEnv.Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
                     a.Say("1", "Chat: chata, chatb, chatc");
                     Assert.False(team.isAllowUserLeaveOnChat);
                     b.Expect("Chat:");
@@ -105,7 +100,7 @@ namespace TeamMSN.Tests
                     a.Send("b");
                     foreach (Member member in new Member[] { a, b, c })
                     {
-                        member.Expect(Str(Utils.ConstStringType.ROOT_TIP));
+                        member.Expect(TestEnv.Str(Utils.ConstStringType.ROOT_TIP));
                     }
                     b.Say("list", "chatb <");
                 }
@@ -124,15 +119,15 @@ namespace TeamMSN.Tests
                 b.Expect("texta: good morning");
 
                 team.setReceiveMessageAction(TeamMSNApp.ReceiveMessageActionType.AS_A_NOTIFY_MESSAGE);
-                a.Say("deploy -now at noon", Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
+                a.Say("deploy -now at noon", TestEnv.Str(Utils.ConstStringType.NOTIFY_SUCESSED_POSITION));
                 b.Expect("deploy -now at noon");
 
                 team.setReceiveMessageAction(TeamMSNApp.ReceiveMessageActionType.AS_A_LEAVE_MESSAGE);
-                a.Say("call me later", Str(Utils.ConstStringType.MSG_ADD_SUCEED_INFO));
+                a.Say("call me later", TestEnv.Str(Utils.ConstStringType.MSG_ADD_SUCEED_INFO));
                 Assert.True(team.isExist("select id from message where sender=? and content=?", a.Mail, "call me later"));
 
                 team.setReceiveMessageAction(TeamMSNApp.ReceiveMessageActionType.WAIT_USER_CHOICE);
-                Assert.Contains(Str(Utils.ConstStringType.COMMAND_UNKNOW), a.Say("anything", Str(Utils.ConstStringType.MAIN_MENU)));
+                Assert.Contains(TestEnv.Str(Utils.ConstStringType.COMMAND_UNKNOW), a.Say("anything", TestEnv.Str(Utils.ConstStringType.MAIN_MENU)));
                 team.setReceiveMessageAction(TeamMSNApp.ReceiveMessageActionType.AS_A_CHAT_MESSAGE);
             }
         }
@@ -146,11 +141,11 @@ namespace TeamMSN.Tests
             using (Member b = new Member("fileb"))
             {
                 team.setReceiveFileAction(TeamMSNApp.ReceiveFileActionType.AS_A_SHARE_FILE_TO_LIBRERY);
-                a.Say("FILE store.txt " + data, Str(Utils.ConstStringType.DOC_ADD_SUCCESS));
+                a.Say("FILE store.txt " + data, TestEnv.Str(Utils.ConstStringType.DOC_ADD_SUCCESS));
                 Assert.Equal("spec", File.ReadAllText(team.FileStoreDir + TeamMSNApp.PathSeperator + "store.txt"));
 
                 team.setReceiveFileAction(TeamMSNApp.ReceiveFileActionType.AS_A_GROUP_SEND_FILE);
-                a.Say("FILE group.txt " + data, Str(Utils.ConstStringType.DOC_ADD_SUCCESS));
+                a.Say("FILE group.txt " + data, TestEnv.Str(Utils.ConstStringType.DOC_ADD_SUCCESS));
                 Assert.DoesNotContain("store.txt", b.Expect("FILE group.txt " + data));
                 Assert.True(File.Exists(team.FileStoreDir + TeamMSNApp.PathSeperator + "group.txt"));
 

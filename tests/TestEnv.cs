@@ -47,6 +47,14 @@ namespace TeamMSN.Tests
             }
         }
 
+        /// <summary>
+        /// The first line of one of the robot's strings.
+        /// </summary>
+        public static string Str(Utils.ConstStringType type)
+        {
+            return Utils.getConstStr(type).Split('\r')[0];
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -102,7 +110,7 @@ namespace TeamMSN.Tests
             writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
             writer.AutoFlush = true;
             Send(Mail);
-            Expect(Utils.getConstStr(Utils.ConstStringType.MAIN_MENU).Split('\r')[0]);
+            Expect(TestEnv.Str(Utils.ConstStringType.MAIN_MENU));
         }
 
         public void Send(string line)
