@@ -330,7 +330,6 @@ namespace TeamMSN.v3.Standand
 
 		private delegate void ConnectingHandler(long c);
 		private delegate void StringHandler(string str);
-		private delegate void ContactHandler(ContactEventArgs e);
 
 		public void addLog(string str) {
 			if (InvokeRequired) {
