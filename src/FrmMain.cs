@@ -353,7 +353,18 @@ namespace TeamMSN.v3.Standand
 
 		private void showRegisterDialog() {
 			if (!TeamMSNApp.frmRegister.Visible) {
-				TeamMSNApp.frmRegister.ShowDialog(this);
+				showDialog(TeamMSNApp.frmRegister, this);
+			}
+		}
+
+		/// <summary>
+		/// Opens a dialog over the owner, or alone when there is none. Under Mono the exit chosen while
+		/// it is open ends only the dialog's loop, so the exit is repeated once the dialog has closed.
+		/// </summary>
+		internal static void showDialog(Form frm, Form owner) {
+			frm.ShowDialog(owner);
+			if (TeamMSNApp.frmMain == null) {
+				Application.Exit();
 			}
 		}
 
@@ -495,7 +506,7 @@ namespace TeamMSN.v3.Standand
 			}
 			FrmContactId frm = new FrmContactId();
 			frm.setValue(lsvContacts.SelectedItems[0].Tag.ToString(), 0);
-			frm.ShowDialog(this);
+			showDialog(frm, this);
 			reloadContacts();
 		}
 
@@ -505,7 +516,7 @@ namespace TeamMSN.v3.Standand
 			}
 			FrmGroupDetail frm = new FrmGroupDetail();
 			frm.doNew();
-			frm.ShowDialog(this);
+			showDialog(frm, this);
 			reloadGroups();
 		}
 
@@ -515,7 +526,7 @@ namespace TeamMSN.v3.Standand
 			}
 			FrmGroupDetail frm = new FrmGroupDetail();
 			frm.doEditGroup(int.Parse(lsvGroups.SelectedItems[0].Tag.ToString()));
-			frm.ShowDialog(this);
+			showDialog(frm, this);
 			reloadGroups();
 		}
 		#endregion
@@ -524,7 +535,11 @@ namespace TeamMSN.v3.Standand
 		/// <summary>
 		/// Shows each setting from its saved value; the team's are enabled only while a team exists.
 		/// </summary>
-		private void loadSettings() {
+		public void loadSettings() {
+			if (InvokeRequired) {
+				BeginInvoke(new MethodInvoker(loadSettings));
+				return;
+			}
 			isLoading = true;
 			RegistryKey rk = Utils.getConfigValues(TeamMSNApp.RunRegDir);
 			chkAutoRun.Checked = rk != null && rk.GetValue(TeamMSNApp.AppName) != null;

@@ -312,6 +312,11 @@ namespace TeamMSN.v3.Standand
                 return true;
             }
             team.setIsAllowUserLeaveOnChat(answer.Equals("2"));
+            FrmMain frm = TeamMSNApp.frmMain;
+            if (frm != null)
+            {
+                frm.loadSettings();
+            }
             Chat chat = new Chat();
             chat.Opener = cmd.Sender;
             chat.Members.Add(cmd.Sender);

@@ -347,7 +347,7 @@ namespace TeamMSN.v3.Standand {
                 frmMain.showFrmRegister();
             } else {
                 frmRegister.StartPosition = FormStartPosition.CenterScreen;
-                frmRegister.ShowDialog() ;
+                FrmMain.showDialog(frmRegister, null) ;
             }
         }
 

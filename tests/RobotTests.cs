@@ -85,10 +85,13 @@ namespace TeamMSN.Tests
                 using (Member b = new Member("chatb"))
                 using (Member c = new Member("chatc"))
                 {
+                    CheckBox allowLeave = TestEnv.Field<CheckBox>(TeamMSNApp.frmMain, "chkAllowLeave");
+                    allowLeave.Checked = true;
                     a.Say("chat", TestEnv.Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
                     a.Say("3", TestEnv.Str(Utils.ConstStringType.CHAT_OPTION_SELECT));
                     a.Say("1", "Chat: chata, chatb, chatc");
                     Assert.False(team.isAllowUserLeaveOnChat);
+                    Assert.True(TestEnv.Wait(() => !allowLeave.Checked));
                     b.Expect("Chat:");
                     c.Expect("Chat:");
                     b.Send("hello all");

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using TeamMSN.v3.Standand;
@@ -99,6 +101,44 @@ namespace TeamMSN.Tests
             Assert.False(TeamMSNApp.checkRegCode("someone", Convert.ToBase64String(new byte[64])));
             Assert.True(TeamMSNApp.isShowRegisterForm);
             Assert.True(TeamMSNApp.availableDay > 0);
+        }
+
+        [Fact]
+        public void ExitFromTheTrayWithTheRegisterFormOpenEndsTheProgram()
+        {
+            // The program starts by its Main in a domain of its own, as in a process of its own.
+            string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            AppDomain domain = AppDomain.CreateDomain("program", null, AppDomain.CurrentDomain.SetupInformation);
+            Thread program = new Thread(() => domain.DoCallBack(StartAndExitWhileTheRegisterFormIsOpen));
+            program.IsBackground = true;
+            program.Start();
+            try
+            {
+                Assert.True(program.Join(30000));
+                Assert.Equal(true, domain.GetData("exited"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            }
+        }
+
+        private static void StartAndExitWhileTheRegisterFormIsOpen()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "teammsn-test-" + Guid.NewGuid().ToString("N")));
+            System.Windows.Forms.Timer user = new System.Windows.Forms.Timer();
+            user.Interval = 100;
+            user.Tick += (sender, e) =>
+            {
+                if (TeamMSNApp.frmRegister != null && TeamMSNApp.frmRegister.Visible)
+                {
+                    user.Stop();
+                    AppDomain.CurrentDomain.SetData("exited", true);
+                    TestEnv.Call(TeamMSNApp.frmTrayIcon, "mnuExit_Click");
+                }
+            };
+            user.Start();
+            typeof(TeamMSNApp).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
         }
     }
 }
