@@ -292,23 +292,11 @@ namespace TeamMSN.v3.Standand
 
 		#region 状态
 		public void switchOffline() {
-			if (InvokeRequired) {
-				BeginInvoke(new MethodInvoker(switchOffline));
-				return;
-			}
-			lblState.Text = "Offline";
-			btSignIn.Text = "Sign in";
-			txtMSNId.Enabled = txtPassword.Enabled = true;
+			setState("Offline", true);
 		}
 
 		public void switchOnline() {
-			if (InvokeRequired) {
-				BeginInvoke(new MethodInvoker(switchOnline));
-				return;
-			}
-			lblState.Text = "Online";
-			btSignIn.Text = "Sign out";
-			txtMSNId.Enabled = txtPassword.Enabled = false;
+			setState("Online", false);
 		}
 
 		public void switchConnecting() {
@@ -319,16 +307,22 @@ namespace TeamMSN.v3.Standand
 		/// 连接动画: one more dot each step, up to three.
 		/// </summary>
 		public void setConnectingState(long c) {
-			if (InvokeRequired) {
-				BeginInvoke(new ConnectingHandler(setConnectingState), new object[]{c});
-				return;
-			}
-			lblState.Text = "Connecting" + new string('.', (int)(c % 4));
-			btSignIn.Text = "Sign out";
-			txtMSNId.Enabled = txtPassword.Enabled = false;
+			setState("Connecting" + new string('.', (int)(c % 4)), false);
 		}
 
-		private delegate void ConnectingHandler(long c);
+		/// <summary>
+		/// Shows the state; the account can be edited, and the button signs in, only while offline.
+		/// </summary>
+		private void setState(string state, bool offline) {
+			if (InvokeRequired) {
+				BeginInvoke(new MethodInvoker(delegate { setState(state, offline); }));
+				return;
+			}
+			lblState.Text = state;
+			btSignIn.Text = offline ? "Sign in" : "Sign out";
+			txtMSNId.Enabled = txtPassword.Enabled = offline;
+		}
+
 		private delegate void StringHandler(string str);
 
 		public void addLog(string str) {

@@ -354,11 +354,7 @@ namespace TeamMSN.v3.Standand
             {
                 if (chat.Opener == cmd.Sender)
                 {
-                    foreach (Contact member in chat.Members)
-                    {
-                        pending.Remove(member.Mail);
-                        reply(team, member, Utils.ConstStringType.ROOT_TIP);
-                    }
+                    endChat(team, chat);
                     Utils.Log(cmd.Sender.Name + " closed the chat.");
                     return false;
                 }
@@ -392,11 +388,19 @@ namespace TeamMSN.v3.Standand
             Utils.Log(contact.Name + " left the chat.");
             if (chat.Opener == contact)
             {
-                foreach (Contact member in chat.Members)
-                {
-                    pending.Remove(member.Mail);
-                    reply(team, member, Utils.ConstStringType.ROOT_TIP);
-                }
+                endChat(team, chat);
+            }
+        }
+
+        /// <summary>
+        /// Ends a chat for all who are still in it.
+        /// </summary>
+        private void endChat(Team team, Chat chat)
+        {
+            foreach (Contact member in chat.Members)
+            {
+                pending.Remove(member.Mail);
+                reply(team, member, Utils.ConstStringType.ROOT_TIP);
             }
         }
 
