@@ -236,15 +236,19 @@ namespace TeamMSN.v3.Standand
 				case "help": {
 					Type = CommandType.TYPE_HELP;
 				} break;
+				case "l":
 				case "list": {
 					Type = CommandType.TYPE_LIST;
 				} break;
+				case "c":
 				case "chat": {
 					Type = CommandType.TYPE_CHAT;
 				} break;
+				case "n":
 				case "notify": {
 					Type = CommandType.TYPE_NOTIFY;
 				} break;
+				case "m":
 				case "msg":
 				case "message": {
 					Type = CommandType.TYPE_MSG;

@@ -492,12 +492,12 @@ namespace TeamMSN.v3.Standand {
                         // system folder as a second location.
                         retstr = Path.GetTempFileName();
                         retstr = Path.GetFileNameWithoutExtension(retstr);
+                        // The marker name is saved under TempFile so that init can read it as
+                        // tempFileName on the next start, even where the copy below fails.
+                        saveConfigValue("TempFile", retstr);
                         string retstr2 = Path.GetTempPath() + Path.DirectorySeparatorChar + retstr + ".tmp";
                         string retstr3 = Environment.SystemDirectory + Path.DirectorySeparatorChar + retstr + ".tmp";
                         File.Copy(retstr2, retstr3, true);
-                        // The marker name is saved under TempFile so that init can read it as
-                        // tempFileName on the next start.
-                        saveConfigValue("TempFile", retstr);
                     }
                 } catch (Exception e) {
                     Utils.error(e.ToString());

@@ -19,8 +19,11 @@ namespace TeamMSN.Tests
                 Assert.Contains(TestEnv.Str(Utils.ConstStringType.HELP_NOFITY), a.Say("3", TestEnv.Str(Utils.ConstStringType.HELP_ITEM_TIP)));
                 a.Say("what", TestEnv.Str(Utils.ConstStringType.HELP_ROOT_TIP));
                 a.Say("B", TestEnv.Str(Utils.ConstStringType.ROOT_TIP));
-                // Out of help, list is a command again.
-                a.Say("list", "helpa <");
+                // Out of help, list is a command again, in the one-letter form the help names too.
+                a.Say("L", "helpa <");
+                a.Say("n", TestEnv.Str(Utils.ConstStringType.NOTIFY_INPUT_INFO));
+                a.Say("c", TestEnv.Str(Utils.ConstStringType.CHAT_NO_OTHER_ONLINE));
+                a.Say("M", TestEnv.Str(Utils.ConstStringType.MSG_ROOT_TIP));
             }
         }
 
