@@ -159,7 +159,6 @@ namespace TeamMSN.v3.Standand
 							CommandText = str;	
 							str = "";
 							state =STATE_PARA;
-							i++;
 						} else {
 							str += c;
 						}

@@ -130,8 +130,10 @@ namespace TeamMSN.v3.Standand
 
         public static void Excute(String SQL, System.Data.OleDb.OleDbConnection theCon, params object[] values)
         {
-            OleDbCommand cmd = newCommand(SQL, theCon, values);
-            cmd.ExecuteNonQuery();
+            using (OleDbCommand cmd = newCommand(SQL, theCon, values))
+            {
+                cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -552,7 +554,10 @@ namespace TeamMSN.v3.Standand
             }
             finally
             {
-                regConfig.Close();
+                if (regConfig != null)
+                {
+                    regConfig.Close();
+                }
             }
         }
 
@@ -570,7 +575,10 @@ namespace TeamMSN.v3.Standand
             }
             finally
             {
-                regConfig.Close();
+                if (regConfig != null)
+                {
+                    regConfig.Close();
+                }
             }
         }
 

@@ -32,7 +32,7 @@ namespace System.Data.OleDb {
         }
     }
 
-    public class OleDbCommand {
+    public class OleDbCommand : IDisposable {
         private SqliteCommand command;
         public OleDbParameterCollection Parameters = new OleDbParameterCollection();
 
@@ -48,6 +48,10 @@ namespace System.Data.OleDb {
 
         public int ExecuteNonQuery() {
             return command.ExecuteNonQuery();
+        }
+
+        public void Dispose() {
+            command.Dispose();
         }
     }
 
