@@ -19,7 +19,7 @@ namespace TeamMSN.v3.Standand
 		private System.Windows.Forms.Button btSave;
 		private System.Windows.Forms.Button btCancel;
 		private System.Windows.Forms.TextBox txtGroupName;
-		private System.Windows.Forms.TextBox txtGroupId;
+		private System.Windows.Forms.TextBox txtQuickId;
 		private System.Windows.Forms.ListView lsvGroupMembers;
 		private System.Windows.Forms.ListView lsvContacts;
 		private System.Windows.Forms.ColumnHeader columnHeader1;
@@ -68,7 +68,7 @@ namespace TeamMSN.v3.Standand
 			this.btCancel = new System.Windows.Forms.Button();
 			this.btRemove = new System.Windows.Forms.Button();
 			this.btAdd = new System.Windows.Forms.Button();
-			this.txtGroupId = new System.Windows.Forms.TextBox();
+			this.txtQuickId = new System.Windows.Forms.TextBox();
 			this.lsvContacts = new System.Windows.Forms.ListView();
 			this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
 			this.lsvGroupMembers = new System.Windows.Forms.ListView();
@@ -157,14 +157,14 @@ namespace TeamMSN.v3.Standand
 			this.btAdd.Text = "<<";
 			this.btAdd.Click += new System.EventHandler(this.btAdd_Click);
 			// 
-			// txtGroupId
+			// txtQuickId
 			// 
-			this.txtGroupId.Location = new System.Drawing.Point(80, 32);
-			this.txtGroupId.MaxLength = 10;
-			this.txtGroupId.Name = "txtGroupId";
-			this.txtGroupId.Size = new System.Drawing.Size(192, 21);
-			this.txtGroupId.TabIndex = 34;
-			this.txtGroupId.Text = "";
+			this.txtQuickId.Location = new System.Drawing.Point(80, 32);
+			this.txtQuickId.MaxLength = 10;
+			this.txtQuickId.Name = "txtQuickId";
+			this.txtQuickId.Size = new System.Drawing.Size(192, 21);
+			this.txtQuickId.TabIndex = 34;
+			this.txtQuickId.Text = "";
 			// 
 			// lsvContacts
 			// 
@@ -198,7 +198,7 @@ namespace TeamMSN.v3.Standand
 			this.ClientSize = new System.Drawing.Size(426, 256);
 			this.Controls.Add(this.lsvGroupMembers);
 			this.Controls.Add(this.lsvContacts);
-			this.Controls.Add(this.txtGroupId);
+			this.Controls.Add(this.txtQuickId);
 			this.Controls.Add(this.btAdd);
 			this.Controls.Add(this.btRemove);
 			this.Controls.Add(this.btCancel);
@@ -228,7 +228,7 @@ namespace TeamMSN.v3.Standand
 			// otherwise.
 			groupId = -1;
 			txtGroupName.Text = "";
-			txtGroupId.Text = "";
+			txtQuickId.Text = "";
 			lsvGroupMembers.Items.Clear();
 			lsvContacts.Items.Clear();
 			// Called directly with null arguments to fit each list's single column to the list
@@ -252,7 +252,7 @@ namespace TeamMSN.v3.Standand
 			txtGroupName.Text = TeamMSNApp.CurrentTeam.getQueryStr("select groupname from groups where id=" + groupId);
 			// A group's quick ID row keys on the group id as text in idemail, e.g. group 7 is
 			// stored as '7'.
-			txtGroupId.Text = TeamMSNApp.CurrentTeam.getQueryStr("select quickid from quickid where idemail='" + groupId +"'");
+			txtQuickId.Text = TeamMSNApp.CurrentTeam.getQueryStr("select quickid from quickid where idemail='" + groupId +"'");
 			lsvGroupMembers.Items.Clear();
 			lsvContacts.Items.Clear();
 			FrmGroupDetail_Resize(null, null);
@@ -340,10 +340,10 @@ namespace TeamMSN.v3.Standand
 				return;
 			}
 			// Quick ID is optional; when given it must not belong to any other contact or group.
-			if (txtGroupId.Text.Trim().Length > 0) {
-				if (TeamMSNApp.CurrentTeam.isExist("select id from quickid where idemail<>'" + groupId + "' and quickid='"+Utils.EncodeSQL(txtGroupId.Text.Trim())+"'")) {
+			if (txtQuickId.Text.Trim().Length > 0) {
+				if (TeamMSNApp.CurrentTeam.isExist("select id from quickid where idemail<>'" + groupId + "' and quickid='"+Utils.EncodeSQL(txtQuickId.Text.Trim())+"'")) {
 					Utils.MsgBox(this, "This Id is not available, please input another.");
-					txtGroupId.Focus();
+					txtQuickId.Focus();
 					return;
 				}
 			}
@@ -357,9 +357,9 @@ namespace TeamMSN.v3.Standand
 			}
 			if (groupId > -1) {
 				if (TeamMSNApp.CurrentTeam.isExist("select id from quickid where idemail='" +groupId+"'")) {
-					TeamMSNApp.CurrentTeam.Excute("update quickid set quickid='" + Utils.EncodeSQL(txtGroupId.Text.Trim()) +"' where type=1 and idemail='" + groupId + "'");
+					TeamMSNApp.CurrentTeam.Excute("update quickid set quickid='" + Utils.EncodeSQL(txtQuickId.Text.Trim()) +"' where type=1 and idemail='" + groupId + "'");
 				} else {
-					TeamMSNApp.CurrentTeam.Excute("insert into quickid (idemail,quickid,type) values('" +groupId+"', '"+Utils.EncodeSQL(txtGroupId.Text.Trim())+"',1)");
+					TeamMSNApp.CurrentTeam.Excute("insert into quickid (idemail,quickid,type) values('" +groupId+"', '"+Utils.EncodeSQL(txtQuickId.Text.Trim())+"',1)");
 				}
 				// Membership is replaced wholesale: all rows are deleted, then one is inserted per
 				// listed member, so the list is the whole membership.

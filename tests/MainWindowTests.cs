@@ -49,7 +49,7 @@ namespace TeamMSN.Tests
                 }
                 TestEnv.Call(frmGroup, "btAdd_Click");
                 TestEnv.Field<TextBox>(frmGroup, "txtGroupName").Text = "devs";
-                TestEnv.Field<TextBox>(frmGroup, "txtGroupId").Text = "grp";
+                TestEnv.Field<TextBox>(frmGroup, "txtQuickId").Text = "grp";
                 TestEnv.Call(frmGroup, "btSave_Click");
                 TeamMSNApp.frmMain.reloadGroups();
                 ListView groups = TestEnv.Field<ListView>(TeamMSNApp.frmMain, "lsvGroups");
@@ -59,8 +59,8 @@ namespace TeamMSN.Tests
                 // Editing the group with no quick ID clears the one it had.
                 frmGroup = new FrmGroupDetail();
                 frmGroup.doEditGroup(int.Parse(groups.Items[0].Tag.ToString()));
-                Assert.Equal("grp", TestEnv.Field<TextBox>(frmGroup, "txtGroupId").Text);
-                TestEnv.Field<TextBox>(frmGroup, "txtGroupId").Text = "";
+                Assert.Equal("grp", TestEnv.Field<TextBox>(frmGroup, "txtQuickId").Text);
+                TestEnv.Field<TextBox>(frmGroup, "txtQuickId").Text = "";
                 TestEnv.Call(frmGroup, "btSave_Click");
                 TeamMSNApp.frmMain.reloadGroups();
                 Assert.Equal("", groups.Items[0].SubItems[1].Text);
