@@ -14,7 +14,7 @@ namespace TeamMSN.v3.Standand
 		private System.Windows.Forms.Button btCancel;
 		private System.Windows.Forms.Button btOK;
 		private System.Windows.Forms.GroupBox groupBox1;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblPrompt;
 		private System.Windows.Forms.Label label2;
 		/// <summary>
 		/// 必需的设计器变量。
@@ -61,7 +61,7 @@ namespace TeamMSN.v3.Standand
 			this.btOK = new System.Windows.Forms.Button();
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
 			this.txtId = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.lblPrompt = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
@@ -100,14 +100,14 @@ namespace TeamMSN.v3.Standand
 			this.txtId.TabIndex = 8;
 			this.txtId.Text = "";
 			// 
-			// label1
+			// lblPrompt
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new System.Drawing.Point(8, 8);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(110, 17);
-			this.label1.TabIndex = 7;
-			this.label1.Text = "New quick ID for ";
+			this.lblPrompt.AutoSize = true;
+			this.lblPrompt.Location = new System.Drawing.Point(8, 8);
+			this.lblPrompt.Name = "lblPrompt";
+			this.lblPrompt.Size = new System.Drawing.Size(110, 17);
+			this.lblPrompt.TabIndex = 7;
+			this.lblPrompt.Text = "New quick ID for ";
 			// 
 			// label2
 			// 
@@ -126,7 +126,7 @@ namespace TeamMSN.v3.Standand
 			this.Controls.Add(this.btOK);
 			this.Controls.Add(this.groupBox1);
 			this.Controls.Add(this.txtId);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.lblPrompt);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
@@ -150,9 +150,9 @@ namespace TeamMSN.v3.Standand
 			idEmail = tIdEmail;
 			idType = tIdType;
 			if (idType == 0) {
-				label1.Text = "New quick ID for contact \"" + idEmail + "\"";
+				lblPrompt.Text = "New quick ID for contact \"" + idEmail + "\"";
 			} else if (idType == 1) {
-				label1.Text = "New quick ID for group \"" + idEmail + "\"";
+				lblPrompt.Text = "New quick ID for group \"" + idEmail + "\"";
 			}
 			txtId.Text = TeamMSNApp.CurrentTeam.getQueryStr("select quickid from quickid where idemail='" + Utils.EncodeSQL(idEmail) +"'");
 		}
