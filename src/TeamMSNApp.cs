@@ -89,9 +89,9 @@ namespace TeamMSN.v3.Standand {
         [STAThread]
         static void Main(string[] args) {
             if (args != null && args.Length > 0 && args[0].Equals("HomePage")) {
-                System.Diagnostics.Process process1 = new System.Diagnostics.Process();
-                process1.StartInfo.FileName = "http://www.homepage.example";
-                process1.Start();
+                System.Diagnostics.Process homePage = new System.Diagnostics.Process();
+                homePage.StartInfo.FileName = "http://www.homepage.example";
+                homePage.Start();
                 return;
             }
 
