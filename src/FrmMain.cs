@@ -57,7 +57,7 @@ namespace TeamMSN.v3.Standand
 			InitializeComponent();
 			// The handle is made now, on the main thread, so calls from other threads reach the
 			// controls through Invoke even while the window has never been shown.
-			IntPtr handle = this.Handle;
+			CreateHandle();
 			txtMSNId.Text = TeamMSNApp.RemeberMSNId;
 			txtPassword.Text = TeamMSNApp.RemeberMSNPassword;
 			chkRemeberAccount.Checked = TeamMSNApp.isRemeberAccount;

@@ -20,7 +20,7 @@ namespace TeamMSN.v3.Standand
 		public FrmTrayIcon() {
 			InitializeComponent();
 			// The handle is made now, on the main thread, so calls from other threads can Invoke.
-			IntPtr handle = this.Handle;
+			CreateHandle();
 			switchOffline();
 		}
 
